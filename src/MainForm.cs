@@ -25,6 +25,7 @@ using System.Runtime.InteropServices;
 using Utilities;
 using Utilities.Threading;
 using Desktop = TM1.Device.Desktop;
+using Logger = Logging.Logger;
 using Application = TM1.Configuration.Application;
 using RunTime = TM1.Configuration.RunTime;
 using Configs = Configuration.CS;

@@ -145,7 +145,7 @@ namespace TM1
         private static void InitLog4Net()
         {
             string codebase = Assembly.GetExecutingAssembly().GetName().CodeBase;
-            string appPath = Path.GetDirectoryName(codebase);
+            string appPath = Path.GetDirectoryName(new Uri(codebase).LocalPath);
             string configFolder = Path.Combine(appPath, "Configs");
             string log4netconfigfile = Path.Combine(configFolder, SharedConfiguration.Constants.AppExeNameTm1 + ".config");
             bool isOurConfigFile = false;
