@@ -6,6 +6,7 @@ using Configuration;
 using Evrevex;
 using Hardware;
 using Interfaces.Device;
+using Microsoft.Win32;
 using Xunit;
 using Application = TM1.Configuration.Application;
 
@@ -16,6 +17,7 @@ namespace TM1.Tests
         [Fact]
         public void StartFillsTheFormWithTheSplashScreenAndLeavesTheShutdownUnknown()
         {
+            File.Delete(Path.Combine(Tm1.Bin, "kvs.txt"));
             using (MainForm form = Tm1.ShowMainForm())
             {
                 var splash = Assert.IsType<TM_Screens.SplashScreen>(form.Controls[0]);
@@ -65,6 +67,7 @@ namespace TM1.Tests
         [Fact]
         public void StoredValuesSurviveANewInit()
         {
+            File.Delete(Path.Combine(Tm1.Bin, "survive.txt"));
             KeyValueStore.Init(true, KvsPersistence.File, "survive.txt", false);
             KeyValueStore.SetString("Kind", "CLEAN");
             KeyValueStore.Init(true, KvsPersistence.File, "survive.txt", false);
@@ -80,6 +83,7 @@ namespace TM1.Tests
             File.WriteAllLines(platform, new[] { "CpuBoard=Em9200", "IsHandheld=true", "Os=EmbeddedV6" });
             try
             {
+                Registry.LocalMachine.DeleteSubKeyTree(@"Software\Evrevex\HwInfo", false);
                 Sniffer.SniffAndPersist();
                 HwInfo stored = Sniffer.GetFromRegistry();
                 Assert.Equal(HwKind.Handheld, stored.GetHwKind());
