@@ -22,14 +22,12 @@ namespace TM1
             public string AppVersion;
         }
 
-        private readonly CriticalErrorInfo _info;
         private readonly Label _countdown = new Label { Dock = DockStyle.Bottom, TextAlign = ContentAlignment.MiddleCenter };
         private readonly Timer _timer = new Timer { Interval = 1000 };
         private int _secondsLeft;
 
         private CriticalError(CriticalErrorInfo info)
         {
-            _info = info;
             _secondsLeft = info.Countdown;
             FormBorderStyle = FormBorderStyle.None;
             StartPosition = FormStartPosition.Manual;
@@ -51,7 +49,7 @@ namespace TM1
                     _secondsLeft--;
                     ShowCountdown();
                     if (_secondsLeft <= 0)
-                        Run(_info.ResetAction);
+                        Run(info.ResetAction);
                 };
             _timer.Start();
         }
