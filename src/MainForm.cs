@@ -131,6 +131,7 @@ namespace TM1
             if (Factories.Screen.GetFactory().StatusPopupShown())
             {
                 Factories.Screen.GetFactory().PopupTouchedOutside();
+                return;
             }
 
             // Popup can be shown

@@ -19,7 +19,7 @@ namespace TM1.Tests
     public class SdReaderTests
     {
         [Fact]
-        public void KeyPressesShowReplaceAndClearTheStatusPopupOnceTheBacklightIsOn()
+        public void KeyPressesShowTheStatusPopupOnceTheBacklightIsOnAndOnlyClearItWhileItIsShown()
         {
             Func<Form, string> popup = form => form.Controls.OfType<Label>().Select(label => label.Text).FirstOrDefault();
             using (MainForm form = Tm1.ShowMainForm())
@@ -27,9 +27,11 @@ namespace TM1.Tests
                 Tm1.Send(Tm1.SdReaderPort, "HardKeyPressDetected|SdReader|Paper low");
                 Assert.True(Tm1.Pump(() => popup(form) == "Paper low"));
                 Tm1.Send(Tm1.SdReaderPort, "HardKeyPressDetected|SdReader|Jam");
-                Assert.True(Tm1.Pump(() => popup(form) == "Jam"));
-                Tm1.Send(Tm1.SdReaderPort, "HardKeyPressDetected|SdReader|");
                 Assert.True(Tm1.Pump(() => popup(form) == null));
+                // A press with no data shows nothing, so the next one shows its popup.
+                Tm1.Send(Tm1.SdReaderPort, "HardKeyPressDetected|SdReader|");
+                Tm1.Send(Tm1.SdReaderPort, "HardKeyPressDetected|SdReader|Jam");
+                Assert.True(Tm1.Pump(() => popup(form) == "Jam"));
             }
             using (MainForm form = Tm1.ShowMainForm("Dark"))
             {
