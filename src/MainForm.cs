@@ -535,8 +535,8 @@ namespace TM1
                 {
                     // Takes the text after the first '='; an argument with no '=' throws and is
                     // logged. Only "production" has an effect.
-                    string parts = arg.Split('=')[1].ToLower();
-                    switch (parts)
+                    string initialView = arg.Split('=')[1].ToLower();
+                    switch (initialView)
                     {
                         case "production":
                             RunTime.GetRunTime().ProductionMode = true;
@@ -628,12 +628,12 @@ namespace TM1
         {
             if (enabled)
             {
-                string vs = @"\storage card";
+                string storageCard = @"\storage card";
                 // A timestamp in the file name gives each start its own log file instead of
                 // overwriting the last.
                 string ts = DateTime.Now.ToString("yyyyMMdd_HHmmss");
 
-                RegistryUtils.SetHklm(@"System\CeLog", "FileName", vs + @"\celog_" + ts + ".clg", RegistryValueKind.String);
+                RegistryUtils.SetHklm(@"System\CeLog", "FileName", storageCard + @"\celog_" + ts + ".clg", RegistryValueKind.String);
                 RegistryUtils.SetHklm(@"System\CeLog", "FileFlags", 1, RegistryValueKind.DWord);
 
                 // app error + debug out, user app lifetime (301), func calls (43), shell lifetime (62),shell experience (63), msgqueue (RT = 76),gwes-msg (438d), smarttouch (111
