@@ -254,7 +254,7 @@ namespace TM1
             if (clickOnMouseDown)
                 DisableDblClickInRegistry();
             
-            // Fix2 card issue
+            // Fix SD card issue
             ApplyRegistrySDFixes();
 
             // Enable CE logging
